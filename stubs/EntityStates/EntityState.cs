@@ -21,8 +21,8 @@ namespace EntityStates
     public class EntityState
     {
         public EntityStateMachine outer;
-        /// <summary>Advanced by the machine before each FixedUpdate / Update of the state.</summary>
-        public float fixedAge, age;
+        /// <summary>Advanced by the machine before each FixedUpdate of the state.</summary>
+        public float fixedAge;
 
         public GameObject gameObject => outer.gameObject;
         public Transform transform => outer.transform;
@@ -31,7 +31,6 @@ namespace EntityStates
         public CharacterDirection characterDirection => outer.GetComponent<CharacterDirection>();
         public InputBankTest inputBank => outer.GetComponent<InputBankTest>();
         public SkillLocator skillLocator => outer.GetComponent<SkillLocator>();
-        public HealthComponent healthComponent => outer.GetComponent<HealthComponent>();
         public ModelLocator modelLocator => outer.GetComponent<ModelLocator>();
         public bool isAuthority => Util.HasEffectiveAuthority(gameObject);
 

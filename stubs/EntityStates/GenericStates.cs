@@ -21,6 +21,7 @@ namespace EntityStates
             if (characterBody) characterBody.isSprinting = inputBank.sprint.down && move.sqrMagnitude > 0.01f;
             if (characterMotor) characterMotor.moveDirection = move;
             if (characterDirection) characterDirection.moveVector = move;
+            Animator animator = GetModelAnimator(); if (animator) { animator.SetBool("isMoving", move.sqrMagnitude > 0.01f); animator.SetBool("isSprinting", characterBody && characterBody.isSprinting); }
             jumpInputReceived = inputBank.jump.justPressed;
             ProcessJump();
             SkillLocator skills = skillLocator;

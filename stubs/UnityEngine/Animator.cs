@@ -149,7 +149,7 @@ namespace UnityEngine
                 }
                 else if (l.current.state != null)
                     foreach (RuntimeAnimatorController.Transition t in layer.transitions)
-                        if (t.from == l.current.state && GetBool(t.@bool) == t.value)
+                        if (t.from == l.current.state && (t.@bool == null ? !layer.states[t.from].loop && l.current.time >= layer.states[t.from].length : GetBool(t.@bool) == t.value))
                         {
                             CrossFadeInFixedTime(StringToHash(t.to), t.duration, i, 0f);
                             break;

@@ -63,9 +63,9 @@ namespace WhitebeardVFX.Runtime {
             var points = new List<Vector3>(); var colors = new List<Color>(); var triangles = new List<int>();
             for (int i = 0; i < count; i++) {
                 Vector3[] a = lines[i], b = lines[(i + 1) % count];
-                float grey = (float)random.NextDouble();
+                float grey = (float)random.NextDouble(); var shade = new Color(grey, grey, grey, 1);
                 int start = points.Count;
-                for (int j = 0; j <= joints; j++) { points.Add(a[j]); points.Add(b[j]); colors.Add(new Color(grey, grey, grey, 1)); colors.Add(new Color(grey, grey, grey, 1)); }
+                for (int j = 0; j <= joints; j++) { points.Add(a[j]); points.Add(b[j]); colors.Add(shade); colors.Add(shade); }
                 for (int j = 0; j < joints; j++) {
                     int k = start + j * 2;
                     if (j > 0) triangles.AddRange(new[] { k, k + 1, k + 3 });

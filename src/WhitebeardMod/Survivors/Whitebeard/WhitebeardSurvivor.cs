@@ -131,7 +131,7 @@ namespace WhitebeardMod.Survivors.Whitebeard
                 skillDescriptionToken = TOKEN_PREFIX + "GURA_DESCRIPTION",
                 activationState = new SerializableEntityStateType(typeof(GuraCharge)),
                 activationStateMachineName = "Body", interruptPriority = InterruptPriority.Skill,
-                baseRechargeInterval = 8f, mustKeyPress = true, beginSkillCooldownOnSkillEnd = true
+                baseRechargeInterval = 8f, beginSkillCooldownOnSkillEnd = true
             }));
             Skills.AddUtilitySkills(bodyPrefab, Skills.CreateSkillDef<SkillDef>(new SkillDefInfo
             {
