@@ -23,6 +23,8 @@ namespace WhitebeardMod.Tests
         public static readonly WhitebeardPlugin plugin;
         public static readonly LocalUser user;
         public static readonly GameObject whitebeardPrefab;
+        /// <summary>How many Unity and BepInEx log messages the load left, before any test ran.</summary>
+        public static readonly int loadDebugMessages, loadLogMessages;
 
         static Host()
         {
@@ -38,6 +40,8 @@ namespace WhitebeardMod.Tests
             ground.layer = LayerIndex.world.intVal;
             ground.transform.localScale = new Vector3(400f, 1f, 400f);
             ground.transform.position = new Vector3(0f, -0.5f, 0f);
+            loadDebugMessages = Debug.messages.Count;
+            loadLogMessages = BepInEx.Logging.Logger.messages.Count;
         }
 
         /// <summary>Spawns a body standing at the point, on the player's or the monsters' team.</summary>
