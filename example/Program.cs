@@ -61,7 +61,7 @@ static class Program
         whitebeard = user.cachedBody;
         whitebeard.transform.position = Vector3.up;
         whitebeard.inputBank.aimDirection = Vector3.forward;
-        target = UnityEngine.Object.Instantiate(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody"), new Vector3(0f, 1f, 3f), Quaternion.identity).GetComponent<CharacterBody>();
+        target = UnityEngine.Object.Instantiate(LegacyResourcesAPI.Load<GameObject>("Prefabs/CharacterBodies/CommandoBody"), new Vector3(0f, 1f, 5f), Quaternion.identity).GetComponent<CharacterBody>();
         target.teamComponent.teamIndex = TeamIndex.Monster;
         target.maxHealth = target.healthComponent.health = 100000f;
         Hold(0.5f);

@@ -18,9 +18,8 @@ namespace BepInEx.Configuration
 
     public class ConfigDescription
     {
-        public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags) { Description = description; AcceptableValues = acceptableValues; }
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues) { AcceptableValues = acceptableValues; }
     }
 
     public abstract class AcceptableValueBase
@@ -51,7 +50,6 @@ namespace BepInEx.Configuration
     {
         T value;
         public T DefaultValue { get; }
-        public event EventHandler SettingChanged;
 
         internal ConfigEntry(ConfigFile configFile, ConfigDefinition definition, T defaultValue, ConfigDescription description) : base(configFile, definition, description)
         {
@@ -70,7 +68,6 @@ namespace BepInEx.Configuration
                 if (Equals(this.value, clamped)) return;
                 this.value = clamped;
                 ConfigFile.Save();
-                SettingChanged?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -102,7 +99,7 @@ namespace BepInEx.Configuration
             if (saveOnInit) Save();
         }
 
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
+        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription)
         {
             if (TryGetEntry(section, key, out ConfigEntry<T> existing)) return existing;
             ConfigEntry<T> entry = new ConfigEntry<T>(this, new ConfigDefinition(section, key), defaultValue, configDescription);

@@ -7,7 +7,7 @@ using UnityEngine.Networking;
 
 namespace EntityStates
 {
-    public enum InterruptPriority { Any, Skill, PrioritySkill, Pain, Stun, Frozen, Vehicle, Death }
+    public enum InterruptPriority { Any, Skill, PrioritySkill, Stun, Frozen, Death }
 
     /// <summary>A state type kept by reference, as skill defs and state machines hold it.</summary>
     [Serializable]
@@ -71,11 +71,8 @@ namespace EntityStates
         public bool RollCrit() => UnityEngine.Random.value * 100f < critStat;
         public TeamIndex GetTeam() => TeamComponent.GetObjectTeam(gameObject);
 
-        /// <summary>Snapping faces the aim at once; the stand-in keeps no aim timer.</summary>
-        public void StartAimMode(float duration = 2f, bool snap = false)
-        {
-            if (snap && characterDirection) characterDirection.forward = Vector3.ProjectOnPlane(GetAimRay().direction, Vector3.up);
-        }
+        /// <summary>The stand-in keeps no aim timer.</summary>
+        public void StartAimMode(float duration) { }
 
         /// <summary>The model's hit box group with this name, or null.</summary>
         public HitBoxGroup FindHitBoxGroup(string groupName)

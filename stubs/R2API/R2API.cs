@@ -31,15 +31,12 @@ namespace R2API
 
 namespace R2API.Utils
 {
-    public enum CompatibilityLevel { NoNeedForSync, EveryoneMustHaveMod }
-    public enum VersionStrictness { DifferentModVersionsAreOk, EveryoneNeedSameModVersion }
+    public enum CompatibilityLevel { EveryoneMustHaveMod }
+    public enum VersionStrictness { EveryoneNeedSameModVersion }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class)]
     public class NetworkCompatibility : Attribute
     {
-        public CompatibilityLevel CompatibilityLevel { get; }
-        public VersionStrictness VersionStrictness { get; }
-        public NetworkCompatibility(CompatibilityLevel compatibility = CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness versionStrictness = VersionStrictness.EveryoneNeedSameModVersion)
-        { CompatibilityLevel = compatibility; VersionStrictness = versionStrictness; }
+        public NetworkCompatibility(CompatibilityLevel compatibility, VersionStrictness versionStrictness) { }
     }
 }

@@ -32,8 +32,6 @@ namespace UnityEngine
     {
         internal string layerName, stateName;
         public float normalizedTime, length;
-        public int fullPathHash => Animator.StringToHash(layerName + "." + stateName);
-        public int shortNameHash => Animator.StringToHash(stateName);
         public bool IsName(string name) => stateName != null && (name == layerName + "." + stateName || name == stateName);
     }
 
@@ -99,7 +97,6 @@ namespace UnityEngine
         public void SetBool(int id, bool value) => Set(id, value ? 1f : 0f);
         public bool GetBool(string name) => Get(StringToHash(name)) != 0f;
         public bool GetBool(int id) => Get(id) != 0f;
-        public void SetInteger(string name, int value) => Set(StringToHash(name), value);
         public void SetTrigger(string name) => Set(StringToHash(name), 1f);
         public void SetTrigger(int id) => Set(id, 1f);
         public void ResetTrigger(string name) => Set(StringToHash(name), 0f);

@@ -16,7 +16,6 @@ namespace UnityEngine.Networking
         readonly BinaryWriter writer;
         public NetworkWriter() { writer = new BinaryWriter(stream); }
         public void Write(int value) => writer.Write(value);
-        public void Write(uint value) => writer.Write(value);
         public void Write(bool value) => writer.Write(value);
         public void Write(float value) => writer.Write(value);
         public void Write(Vector3 value) { writer.Write(value.x); writer.Write(value.y); writer.Write(value.z); }
@@ -29,7 +28,6 @@ namespace UnityEngine.Networking
         public NetworkReader(byte[] buffer) { reader = new BinaryReader(new MemoryStream(buffer)); }
         public NetworkReader(NetworkWriter writer) : this(writer.ToArray()) { }
         public int ReadInt32() => reader.ReadInt32();
-        public uint ReadUInt32() => reader.ReadUInt32();
         public bool ReadBoolean() => reader.ReadBoolean();
         public float ReadSingle() => reader.ReadSingle();
         public Vector3 ReadVector3() => new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
@@ -41,7 +39,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     public struct AsyncOperationHandle<T>
     {
         public T Result { get; internal set; }
-        public bool IsDone => true;
         public T WaitForCompletion() => Result;
     }
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
         internal bool destroyed;
         string objectName = "";
         public virtual string name { get => objectName; set => objectName = value; }
-        public HideFlags hideFlags;
 
         public static implicit operator bool(Object o) => !IsNull(o);
         static bool IsNull(Object o) => (object)o == null || o.destroyed;
@@ -34,8 +33,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, false, (position, rotation));
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, true, (position, rotation));
     }
-
-    [Flags] public enum HideFlags { None = 0, HideAndDontSave = 61 }
 
     public class ScriptableObject : Object
     {
@@ -88,9 +85,7 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) => components.FirstOrDefault(c => c && type.IsInstanceOfType(c));
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.Where(c => c && c is T).Cast<T>().ToArray();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> found = new List<T>();
@@ -107,12 +102,6 @@ namespace UnityEngine
         {
             for (Transform t = transform; t; t = t.parent) { T c = t.gameObject.GetComponent<T>(); if (c != null && (object)c is Object o && o) return c; }
             return default;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            List<T> found = new List<T>();
-            for (Transform t = transform; t; t = t.parent) found.AddRange(t.gameObject.GetComponents<T>());
-            return found.ToArray();
         }
 
         // Calls the named method on every behaviour of this object that has one (animation events use this).
@@ -145,12 +134,9 @@ namespace UnityEngine
         public string tag => gameObject.tag;
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => gameObject.GetComponentsInParent<T>(includeInactive);
         public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.SendMessage(methodName, value, options);
     }
 
@@ -170,10 +156,7 @@ namespace UnityEngine
         public bool isActiveAndEnabled => enabledValue && awoken && gameObject && gameObject.activeInHierarchy;
     }
 
-    public class MonoBehaviour : Behaviour
-    {
-        public static void print(object message) => Debug.Log(message);
-    }
+    public class MonoBehaviour : Behaviour { }
 
     [AttributeUsage(AttributeTargets.Class)] public sealed class DefaultExecutionOrder : Attribute { public int order; public DefaultExecutionOrder(int order) { this.order = order; } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class DisallowMultipleComponent : Attribute { }
@@ -181,8 +164,6 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class MinAttribute : Attribute { public float min; public MinAttribute(float min) { this.min = min; } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public float min, max; public RangeAttribute(float min, float max) { this.min = min; this.max = max; } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
 
     public static class Debug
     {
@@ -203,9 +184,7 @@ namespace UnityEngine
         public static float time => inFixedStep ? fixedTime : frameTime;
         public static float unscaledTime => frameTime;
         public static float deltaTime { get; internal set; } = 1f / 60f;
-        public static float unscaledDeltaTime => deltaTime;
         public static float fixedDeltaTime { get; set; } = 1f / 60f;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; internal set; }
     }
 }

@@ -40,7 +40,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => floats[name] = value;
         public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : default;
         public void SetColor(string name, Color value) => colors[name] = value;
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
     }
 
     public sealed class MaterialPropertyBlock
@@ -52,8 +51,6 @@ namespace UnityEngine
         public void SetVector(string name, Vector4 value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out object v) && v is float f ? f : 0f;
         public Color GetColor(string name) => values.TryGetValue(name, out object v) && v is Color c ? c : default;
-        public Vector4 GetVector(string name) => values.TryGetValue(name, out object v) && v is Vector4 c ? c : default;
-        public bool isEmpty => values.Count == 0;
     }
 
     public sealed class Mesh : Object
@@ -65,7 +62,6 @@ namespace UnityEngine
         public Color[] colors = new Color[0];
         public Bounds bounds;
         public IndexFormat indexFormat;
-        public int vertexCount => vertices.Length;
         public int subMeshCount
         {
             get => submeshes.Count;
@@ -110,15 +106,12 @@ namespace UnityEngine
             get => sharedMaterials.Length > 0 ? sharedMaterials[0] : null;
             set { if (sharedMaterials.Length == 0) sharedMaterials = new Material[1]; sharedMaterials[0] = value; }
         }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         public ShadowCastingMode shadowCastingMode = ShadowCastingMode.On;
         public bool receiveShadows = true;
-        public Bounds bounds => new Bounds(transform.position, Vector3.zero);
         public void SetPropertyBlock(MaterialPropertyBlock block) { properties = new MaterialPropertyBlock(); foreach (var v in block.values) properties.values[v.Key] = v.Value; }
-        public void GetPropertyBlock(MaterialPropertyBlock block) { block.Clear(); foreach (var v in properties.values) block.values[v.Key] = v.Value; }
     }
 
-    public sealed class MeshFilter : Component { public Mesh sharedMesh; public Mesh mesh { get => sharedMesh; set => sharedMesh = value; } }
+    public sealed class MeshFilter : Component { public Mesh sharedMesh; }
     public class MeshRenderer : Renderer { }
 
     public enum SkinQuality { Auto, Bone1, Bone2, Bone4 }
@@ -142,7 +135,6 @@ namespace UnityEngine
         public bool useWorldSpace = true;
         public int positionCount { get => positions.Length; set => Array.Resize(ref positions, value); }
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
-        public Vector3 GetPosition(int index) => positions[index];
         public float startWidth = 1f, endWidth = 1f;
         public Color startColor = Color.white, endColor = Color.white;
         public LineAlignment alignment;

@@ -13,7 +13,7 @@ namespace RoR2
         public HitBox[] hitBoxes = new HitBox[0];
     }
 
-    public enum AttackerFiltering { Default, AlwaysHit, NeverHitSelf, AlwaysHitSelf }
+    public enum AttackerFiltering { NeverHitSelf }
 
     /// <summary>Damages each living body of another team whose core lies inside one of the group's boxes, once per attack.</summary>
     public class OverlapAttack
@@ -90,7 +90,7 @@ namespace RoR2
             foreach (CharacterBody body in new List<CharacterBody>(CharacterBody.readOnlyInstancesList))
             {
                 if (!body || !body.healthComponent || !body.healthComponent.alive) continue;
-                if (body.gameObject == attacker ? attackerFiltering != AttackerFiltering.AlwaysHitSelf : TeamComponent.GetObjectTeam(body.gameObject) == teamIndex) continue;
+                if (body.gameObject == attacker || TeamComponent.GetObjectTeam(body.gameObject) == teamIndex) continue;
                 Vector3 foot = body.footPosition, core = body.corePosition;
                 Vector3 closest = new Vector3(core.x, Mathf.Clamp(position.y, foot.y, 2f * core.y - foot.y), core.z);
                 float distance = Vector3.Distance(closest, position);

@@ -18,7 +18,6 @@ namespace RoR2
         const float HalfHeight = 1f;
 
         public string baseNameToken, subtitleNameToken;
-        public Color bodyColor = Color.white;
         public float maxHealth = 110f, damage = 12f, attackSpeed = 1f, moveSpeed = 7f, jumpPower = 15f, crit = 1f;
         public int maxJumpCount = 1;
         /// <summary>Set when the body catalog fills.</summary>
@@ -86,7 +85,7 @@ namespace RoR2
         }
     }
 
-    public enum TeamIndex : sbyte { None = -1, Neutral, Player, Monster, Lunar, Void }
+    public enum TeamIndex : sbyte { None = -1, Neutral, Player, Monster }
 
     public class TeamComponent : MonoBehaviour
     {
@@ -103,8 +102,6 @@ namespace RoR2
 
     public class BuffDef : ScriptableObject
     {
-        /// <summary>Set when the buff catalog fills.</summary>
-        public BuffIndex buffIndex = BuffIndex.None;
         public bool canStack, isDebuff, isHidden;
         public Color buffColor = Color.white;
     }

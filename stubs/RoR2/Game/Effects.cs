@@ -52,7 +52,7 @@ namespace RoR2
     {
         public static readonly List<ShakeEmitter> instances = new List<ShakeEmitter>();
         public Wave wave;
-        public float duration, radius, age;
+        public float duration, age;
         public bool amplitudeTimeDecay;
 
         public static ShakeEmitter CreateSimpleShakeEmitter(Vector3 position, Wave wave, float duration, float radius, bool scaleShakeRadiusWithLocalScale)
@@ -62,7 +62,6 @@ namespace RoR2
             ShakeEmitter emitter = shake.AddComponent<ShakeEmitter>();
             emitter.wave = wave;
             emitter.duration = duration;
-            emitter.radius = radius;
             return emitter;
         }
 

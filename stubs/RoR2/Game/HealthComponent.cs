@@ -59,15 +59,9 @@ namespace RoR2
     [System.Flags]
     public enum DamageType : uint { Generic = 0 }
 
-    [System.Flags]
-    public enum DamageSource { NoneSpecified = 0, Primary = 1 }
-
     public struct DamageTypeCombo
     {
-        public DamageType damageType;
-        public DamageSource damageSource;
-
-        public static DamageTypeCombo GenericPrimary => new DamageTypeCombo { damageType = DamageType.Generic, damageSource = DamageSource.Primary };
-        public static implicit operator DamageTypeCombo(DamageType damageType) => new DamageTypeCombo { damageType = damageType };
+        public static DamageTypeCombo GenericPrimary => new DamageTypeCombo();
+        public static implicit operator DamageTypeCombo(DamageType damageType) => new DamageTypeCombo();
     }
 }

@@ -44,7 +44,7 @@ namespace RoR2.Skills
 
 namespace RoR2
 {
-    public enum SkillSlot { None = -1, Primary, Secondary, Utility, Special }
+    public enum SkillSlot { Primary, Secondary, Utility, Special }
 
     /// <summary>
     /// One skill slot of a body. Its skill is the family's default; stock recharges each fixed step

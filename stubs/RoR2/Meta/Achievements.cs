@@ -12,17 +12,12 @@ namespace RoR2
     [AttributeUsage(AttributeTargets.Class)]
     public class RegisterAchievementAttribute : Attribute
     {
-        public readonly string identifier, unlockableRewardIdentifier, prerequisiteAchievementIdentifier;
-        public readonly uint lunarCoinReward;
-        public readonly Type serverTrackerType;
+        public readonly string identifier, unlockableRewardIdentifier;
 
-        public RegisterAchievementAttribute(string identifier, string unlockableRewardIdentifier, string prerequisiteAchievementIdentifier, uint lunarCoinReward, Type serverTrackerType = null)
+        public RegisterAchievementAttribute(string identifier, string unlockableRewardIdentifier, string prerequisiteAchievementIdentifier, uint lunarCoinReward, Type serverTrackerType)
         {
             this.identifier = identifier;
             this.unlockableRewardIdentifier = unlockableRewardIdentifier;
-            this.prerequisiteAchievementIdentifier = prerequisiteAchievementIdentifier;
-            this.lunarCoinReward = lunarCoinReward;
-            this.serverTrackerType = serverTrackerType;
         }
     }
 
@@ -101,7 +96,6 @@ namespace RoR2.Achievements
         bool meetsBodyRequirement;
 
         public LocalUser localUser => owner.localUser;
-        public UserProfile userProfile => localUser.userProfile;
 
         public virtual void OnInstall()
         {

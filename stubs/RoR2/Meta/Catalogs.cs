@@ -69,17 +69,11 @@ namespace RoR2
         public static int GetStateIndex(Type entityStateType) => Array.IndexOf(stateTypes, entityStateType);
     }
 
-    /// <summary>Buffs by index; each buff def is given its index.</summary>
+    /// <summary>Buffs by index.</summary>
     public static class BuffCatalog
     {
         static BuffDef[] buffDefs = new BuffDef[0];
-
-        internal static void Init(IEnumerable<BuffDef> defs)
-        {
-            buffDefs = defs.ToArray();
-            for (int i = 0; i < buffDefs.Length; i++) buffDefs[i].buffIndex = (BuffIndex)i;
-        }
-
+        internal static void Init(IEnumerable<BuffDef> defs) { buffDefs = defs.ToArray(); }
         public static BuffIndex FindBuffIndex(string buffName) => (BuffIndex)Array.FindIndex(buffDefs, def => def.name == buffName);
     }
 
