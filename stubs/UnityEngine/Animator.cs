@@ -1,6 +1,7 @@
 // Stand-in of the Unity engine's Animator (not the engine's code): the controller (layers, states,
-// parameters, bool transitions and animation events per state) comes from the asset bundle; states
-// only keep time, and their events call SendMessage on the animator's GameObject. No poses are computed.
+// parameters, bool and exit-time transitions, animation events per state) comes from the asset
+// bundle; states only keep time, and their events call SendMessage on the animator's GameObject. No
+// poses are computed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
