@@ -122,8 +122,13 @@ namespace WhitebeardMod.Tests
         {
             CharacterBody wb = Caster(Vector3.zero);
             CharacterBody target = Target(new Vector3(0f, 0f, 6f));
-            Hold(wb, 7f, secondary: true);
+            // Pressed while walking, then the stick let go: the body stays put while charging.
+            wb.inputBank.moveVector = Vector3.forward;
+            Hold(wb, Step, secondary: true);
+            wb.inputBank.moveVector = Vector3.zero;
+            Hold(wb, 7f - Step, secondary: true);
             Assert.IsType<GuraCharge>(BodyState(wb));
+            Assert.True(wb.transform.position.z < 0.1f);
             Assert.Single(UnityEngine.Object.FindObjectsOfType<WBGuraChargeFx>());
             Hold(wb, Step);
             Assert.Equal(2, Assert.IsType<GuraRelease>(BodyState(wb)).tier);

@@ -28,6 +28,8 @@ namespace WhitebeardMod.Survivors.Whitebeard.SkillStates
         {
             base.OnEnter();
             Pose("GuraCharge", 0.05f);
+            // No main state runs meanwhile, so the last move input would keep walking the body.
+            if (characterMotor) characterMotor.moveDirection = Vector3.zero;
             chargeFx = WBGuraChargeFx.Begin(characterBody);
             chargeVoice = WBSfx.Play("GuraCharge", transform.position, transform, 0.8f, 90f);
         }
