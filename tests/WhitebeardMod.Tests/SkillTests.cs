@@ -31,6 +31,8 @@ namespace WhitebeardMod.Tests
             return target;
         }
 
+        static AnimatorStateInfo Pose(CharacterBody body) => body.modelLocator.modelTransform.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0);
+
         static float Lost(CharacterBody body) => Full - body.healthComponent.health;
 
         static void Until(CharacterBody wb, Func<bool> done)
@@ -138,6 +140,13 @@ namespace WhitebeardMod.Tests
             Assert.NotNull(impact.GetComponent<EffectComponent>().effectData);
             Hold(wb, Step);
             Assert.Empty(UnityEngine.Object.FindObjectsOfType<WBGuraChargeFx>());
+            // A stun cuts a charge off: the Body layer leaves the looping charge pose.
+            Hold(wb, 1f);
+            wb.GetComponent<SkillLocator>().secondary.stock = 1;
+            Hold(wb, 1f, secondary: true);
+            wb.GetComponent<SetStateOnHurt>().SetStun(1f);
+            Hold(wb, 2f);
+            Assert.True(Pose(wb).IsName("Body.Idle"));
         }
 
         [Fact]
@@ -195,6 +204,17 @@ namespace WhitebeardMod.Tests
             Assert.IsType<WhitebeardLeapImpact>(BodyState(wb));
             Assert.Equal(8f * wb.damage, Lost(near));
             Assert.Equal(0f, Lost(far));
+
+            // A stun cuts a dive off: the Body layer leaves the dive pose.
+            Until(wb, () => BodyState(wb) is GenericCharacterMain);
+            wb.GetComponent<SkillLocator>().utility.stock = 1;
+            Hold(wb, Step, utility: true);
+            Hold(wb, 0.3f, primary: true);
+            Until(wb, () => BodyState(wb) is WhitebeardLeapDive);
+            Assert.IsType<WhitebeardLeapDive>(BodyState(wb));
+            wb.GetComponent<SetStateOnHurt>().SetStun(1f);
+            Hold(wb, 2f);
+            Assert.True(Pose(wb).IsName("Body.Idle"));
         }
 
         [Fact]

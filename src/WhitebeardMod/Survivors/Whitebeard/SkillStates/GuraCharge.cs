@@ -46,6 +46,8 @@ namespace WhitebeardMod.Survivors.Whitebeard.SkillStates
         {
             if (chargeFx) { chargeFx.Stop(); chargeFx = null; }
             if (chargeVoice != null) { chargeVoice.stopped = true; chargeVoice = null; }
+            // The charge pose loops: hand the Body layer back to movement (GuraRelease re-poses it).
+            Pose("Idle", 0.08f);
             base.OnExit();
         }
 

@@ -91,7 +91,8 @@ namespace WhitebeardMod.Survivors.Whitebeard.SkillStates
      // During the charge the vertical speed is kept; once looping it is forced to -55.
      characterMotor.velocity=steered+Vector3.up*(loop?-DiveSpeed:curr.y);
    }
-   public override void OnExit(){if(trail){trail.Stop();trail=null;}if(weight)weight.SuppressLandingFor(0.3f);base.OnExit();}
+   // A cut-off dive hands the Body layer back to movement; WhitebeardLeapImpact re-poses it.
+   public override void OnExit(){if(trail){trail.Stop();trail=null;}if(weight)weight.SuppressLandingFor(0.3f);if(valid)Pose("Idle",0.08f);base.OnExit();}
    public override EntityStates.InterruptPriority GetMinimumInterruptPriority(){return EntityStates.InterruptPriority.PrioritySkill;}
  }
  /// <summary>
