@@ -3,6 +3,7 @@ using R2API;
 using RoR2;
 using UnityEngine;
 using UnityEngine.Networking;
+using WhitebeardMod.Survivors.Whitebeard.SkillStates;
 
 namespace WhitebeardVFX.Runtime
 {
@@ -98,11 +99,11 @@ namespace WhitebeardVFX.Runtime
 
         public void SetTime(float seconds)
         {
-            chargeTime = Mathf.Clamp(seconds, 0f, 15f);
+            chargeTime = Mathf.Clamp(seconds, 0f, GuraCharge.MaxChargeTime);
             // Tiers are 3 s apart and capped at 3: 2.9 s gives 0, 8.9 s gives 2, 9 s and above
             // give 3. The epsilon lets a time that lands a hair under a boundary still reach that
             // tier.
-            int tier = Mathf.Clamp(Mathf.FloorToInt((chargeTime + 0.0001f) / 3f), 0, 3);
+            int tier = Mathf.Clamp(Mathf.FloorToInt((chargeTime + 0.0001f) / GuraCharge.TierSeconds), 0, GuraCharge.MaxTier);
             // Only a rise in tier pulses. Setting a lower time lowers lastTier, so a later rise
             // pulses again.
             if (tier > lastTier) lastPulse = chargeTime;

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
+using WhitebeardMod.Survivors.Whitebeard.SkillStates;
 
 namespace WhitebeardVFX.Runtime {
     public static class WBGuraVFX {
@@ -38,7 +39,7 @@ namespace WhitebeardVFX.Runtime {
             var locator = model ? model.GetComponent<ChildLocator>() : null;
             var source = locator ? locator.FindChild("GuraOrigin") : null;
             // The effect is centred 1 unit up and 5 units ahead of the body's core.
-            var position = body.corePosition + Vector3.up + direction * 5;
+            var position = body.corePosition + Vector3.up + direction * GuraRelease.Reach;
             bool prime = false;
             var skins = model ? model.GetComponent<RoR2.ModelSkinController>() : null;
             // The cast to uint keeps an out-of-range skin index from indexing the array.

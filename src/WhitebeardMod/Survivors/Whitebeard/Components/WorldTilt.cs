@@ -44,10 +44,10 @@ namespace WhitebeardMod.Survivors.Whitebeard.Components
             Skills.CreateGenericSkillWithSkillFamily(bodyPrefab, SkillSlot.Special, false);
             // This prefix is shared by the skill tokens and the language entries below; they must
             // change together.
-            string t = "DORTEREN_HENRY_";
+            string prefix = WhitebeardSurvivor.TOKEN_PREFIX;
             SkillDef tilt = Skills.CreateSkillDef<WorldTiltGroundedSkillDef>(new SkillDefInfo {
-                skillName = "WhitebeardWorldTilt", skillNameToken = t + "WORLD_TILT_NAME",
-                skillDescriptionToken = t + "WORLD_TILT_DESCRIPTION", skillIcon = icon,
+                skillName = "WhitebeardWorldTilt", skillNameToken = prefix + "WORLD_TILT_NAME",
+                skillDescriptionToken = prefix + "WORLD_TILT_DESCRIPTION", skillIcon = icon,
                 activationState = new SerializableEntityStateType(typeof(WorldTilt)),
                 activationStateMachineName = "Body", interruptPriority = InterruptPriority.PrioritySkill,
                 baseRechargeInterval = Cooldown, baseMaxStock = 1, rechargeStock = 1, requiredStock = 1,
@@ -56,8 +56,8 @@ namespace WhitebeardMod.Survivors.Whitebeard.Components
                 isCombatSkill = true, canceledFromSprinting = false, cancelSprintingOnActivation = true,
                 forceSprintDuringState = false });
             Skills.AddSpecialSkills(bodyPrefab, tilt);
-            LanguageAPI.Add(t + "WORLD_TILT_NAME", "World Tilt");
-            LanguageAPI.Add(t + "WORLD_TILT_DESCRIPTION", "Become invulnerable while casting. Four expanding waves deal 1200% damage once per enemy within 60m, launch them and stun susceptible enemies for 10 seconds. Affected enemies and players experience reduced gravity for 15 seconds.");
+            LanguageAPI.Add(prefix + "WORLD_TILT_NAME", "World Tilt");
+            LanguageAPI.Add(prefix + "WORLD_TILT_DESCRIPTION", "Become invulnerable while casting. Four expanding waves deal 1200% damage once per enemy within 60m, launch them and stun susceptible enemies for 10 seconds. Affected enemies and players experience reduced gravity for 15 seconds.");
         }
 
         private static BuffDef MakeBuff(string name, bool stacks)
@@ -107,7 +107,7 @@ namespace WhitebeardMod.Survivors.Whitebeard.Components
                 // launch (equal to LaunchSpeed). With ±1m of jitter, the speed stays near 14. The
                 // 0.01 floor avoids dividing by zero.
                 float gravity = Mathf.Max(0.01f, Mathf.Abs(Physics.gravity.y) * WorldTiltContent.GravityFraction);
-                float displacement = 14f * 14f / (2f * gravity);
+                float displacement = WorldTiltContent.LaunchSpeed * WorldTiltContent.LaunchSpeed / (2f * gravity);
                 float targetHeight = Mathf.Max(0.1f, displacement + UnityEngine.Random.Range(-WorldTiltContent.HeightVariation, WorldTiltContent.HeightVariation));
                 float launchVelocity = Mathf.Sqrt(2f * gravity * targetHeight);
                 if (motor && motor.enabled)

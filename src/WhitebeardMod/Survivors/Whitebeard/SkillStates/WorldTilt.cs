@@ -130,13 +130,12 @@ namespace WhitebeardMod.Survivors.Whitebeard.SkillStates
                 bool isEnemy = body.teamComponent.teamIndex != GetTeam() && body.teamComponent.teamIndex != TeamIndex.Neutral;
                 if (!isPlayer && !isEnemy) continue;
                 affected.Add(body);
-                // The value 15 is reused here as the buff duration in seconds.
-                body.AddTimedBuff(WorldTiltContent.LowGravityBuff, RingWidth);
+                body.AddTimedBuff(WorldTiltContent.LowGravityBuff, WorldTiltContent.FloatDuration);
                 if (isPlayer) continue;
                 DamageInfo damage = new DamageInfo
                 {
                     attacker = gameObject, inflictor = gameObject,
-                    damage = damageStat * 12f, damageType = DamageType.Generic, crit = crit,
+                    damage = damageStat * WorldTiltContent.DamageCoefficient, damageType = DamageType.Generic, crit = crit,
                     position = body.corePosition, force = Vector3.zero, procCoefficient = 1f
                 };
                 body.healthComponent.TakeDamage(damage);
@@ -150,9 +149,9 @@ namespace WhitebeardMod.Survivors.Whitebeard.SkillStates
                 // The launch buff and the 10 s stun go only to bodies that survived the hit.
                 if (body && body.healthComponent && body.healthComponent.alive)
                 {
-                    body.AddTimedBuff(WorldTiltContent.LaunchBuff, RingWidth);
+                    body.AddTimedBuff(WorldTiltContent.LaunchBuff, WorldTiltContent.FloatDuration);
                     SetStateOnHurt stun = body.GetComponent<SetStateOnHurt>();
-                    if (stun && stun.canBeStunned) stun.SetStun(10f);
+                    if (stun && stun.canBeStunned) stun.SetStun(WorldTiltContent.StunDuration);
                 }
             }
         }
