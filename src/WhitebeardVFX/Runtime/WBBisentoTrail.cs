@@ -70,7 +70,7 @@ namespace WhitebeardVFX.Runtime
             // The skin index is bounds-checked. A skin whose token or name contains PRIME,
             // ignoring case, gets the prime colors. The property block leaves the shared material
             // unchanged for other trails.
-            if (body && skinController != null && skinController.skins != null && body.skinIndex < skinController.skins.Length) { var skin = skinController.skins[(int)body.skinIndex]; prime = skin && (skin.nameToken + " " + skin.name).IndexOf("PRIME", StringComparison.OrdinalIgnoreCase) >= 0; }
+            if (body && skinController != null && skinController.skins != null && body.skinIndex < skinController.skins.Length) { var skin = skinController.skins[body.skinIndex]; prime = skin && (skin.nameToken + " " + skin.name).IndexOf("PRIME", StringComparison.OrdinalIgnoreCase) >= 0; }
             var block = new MaterialPropertyBlock();
             block.SetColor("_Tint", material.GetColor(prime ? "_PrimeEdge" : "_OldEdge"));
             block.SetColor("_BodyColor", material.GetColor(prime ? "_PrimeBody" : "_OldBody"));

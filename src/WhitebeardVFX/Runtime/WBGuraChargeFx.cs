@@ -63,7 +63,7 @@ namespace WhitebeardVFX.Runtime
             bool prime = false;
             ModelSkinController skin = model ? model.GetComponent<ModelSkinController>() : null;
             // The bounds check leaves prime false for a skin index the controller does not hold.
-            if (skin && skin.skins != null && body.skinIndex < (uint)skin.skins.Length)
+            if (skin && skin.skins != null && body.skinIndex < skin.skins.Length)
             {
                 SkinDef def = skin.skins[body.skinIndex];
                 // A skin counts as prime when its name token or asset name contains PRIME, in any

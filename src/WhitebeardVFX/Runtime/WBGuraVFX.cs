@@ -42,9 +42,9 @@ namespace WhitebeardVFX.Runtime {
             var position = body.corePosition + Vector3.up + direction * GuraRelease.Reach;
             bool prime = false;
             var skins = model ? model.GetComponent<RoR2.ModelSkinController>() : null;
-            // The cast to uint keeps an out-of-range skin index from indexing the array.
-            if (skins && skins.skins != null && body.skinIndex < (uint)skins.skins.Length) {
-                var skin = skins.skins[(int)body.skinIndex];
+            // The bounds check keeps an out-of-range skin index from indexing the array.
+            if (skins && skins.skins != null && body.skinIndex < skins.skins.Length) {
+                var skin = skins.skins[body.skinIndex];
                 // Because && binds tighter than ||, the asset name is still checked when the token
                 // is empty.
                 if (skin)

@@ -71,7 +71,7 @@ namespace WhitebeardVFX.Runtime
                 // 12 below the ring. The radius is jittered by ±0.75. Slabs are skipped where
                 // there is no world hit or where the ground is steeper than about 63° (normal.y <
                 // 0.45).
-                if (!Physics.Raycast(center + direction * (radius + (n - 0.5f) * 1.5f) + Vector3.up * 10f, Vector3.down, out RaycastHit hit, 22f, (int)LayerIndex.world.mask, QueryTriggerInteraction.Ignore) || hit.normal.y < 0.45f) continue;
+                if (!Physics.Raycast(center + direction * (radius + (n - 0.5f) * 1.5f) + Vector3.up * 10f, Vector3.down, out RaycastHit hit, 22f, LayerIndex.world.mask, QueryTriggerInteraction.Ignore) || hit.normal.y < 0.45f) continue;
                 GameObject fragment = new GameObject("Earth fragment"); fragment.transform.SetParent(go.transform, false);
                 fragment.AddComponent<MeshFilter>().sharedMesh = rock;
                 MeshRenderer meshRenderer = fragment.AddComponent<MeshRenderer>(); meshRenderer.sharedMaterial = earth; meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;

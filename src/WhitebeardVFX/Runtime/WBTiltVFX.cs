@@ -38,7 +38,7 @@ Transform model=owner.modelLocator?owner.modelLocator.modelTransform:null;
 ModelSkinController controller=model?model.GetComponent<ModelSkinController>():null;
 // The skin counts as prime when its name or name token contains "PRIME", compared without regard
 // to case.
-bool prime=false;if(controller&&controller.skins!=null&&owner.skinIndex<controller.skins.Length){SkinDef skin=controller.skins[(int)owner.skinIndex];if(skin)prime=(skin.name+" "+skin.nameToken).IndexOf("PRIME",System.StringComparison.OrdinalIgnoreCase)>=0;}
+bool prime=false;if(controller&&controller.skins!=null&&owner.skinIndex<controller.skins.Length){SkinDef skin=controller.skins[owner.skinIndex];if(skin)prime=(skin.name+" "+skin.nameToken).IndexOf("PRIME",System.StringComparison.OrdinalIgnoreCase)>=0;}
 return prime?new Color(.35f,1f,.65f):new Color(.55f,.85f,1f);
 }
 static GameObject Sphere(Transform parent,out Renderer renderer)
