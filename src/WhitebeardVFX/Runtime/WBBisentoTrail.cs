@@ -155,9 +155,9 @@ namespace WhitebeardVFX.Runtime
             var maxTangent = Vector3.Distance(p1, p2) * 1.5f;
             var m1 = Vector3.ClampMagnitude((p2 - p0) * (dt / Mathf.Max(0.00001f, t2 - t0)), maxTangent);
             var m2 = Vector3.ClampMagnitude((p3 - p1) * (dt / Mathf.Max(0.00001f, t3 - t1)), maxTangent);
-            var t2b = t * t; var t3b = t2b * t;
-            var centripetal = (2f * t3b - 3f * t2b + 1f) * p1 + (t3b - 2f * t2b + t) * m1 + (-2f * t3b + 3f * t2b) * p2 + (t3b - t2b) * m2;
-            return Vector3.Lerp(Vector3.Lerp(p1, p2, t), centripetal, amount);
+            var tSquared = t * t; var tCubed = tSquared * t;
+            var hermite = (2f * tCubed - 3f * tSquared + 1f) * p1 + (tCubed - 2f * tSquared + t) * m1 + (-2f * tCubed + 3f * tSquared) * p2 + (tCubed - tSquared) * m2;
+            return Vector3.Lerp(Vector3.Lerp(p1, p2, t), hermite, amount);
         }
 
         void SmoothSamples()

@@ -120,12 +120,12 @@ namespace WhitebeardVFX.Runtime
         Transform model, left, right;
         public void Step(CharacterBody body)
         {
-            var body_ = body.modelLocator && body.modelLocator.modelTransform ? body.modelLocator.modelTransform : null;
-            if (!body_) return;
+            var modelTransform = body.modelLocator && body.modelLocator.modelTransform ? body.modelLocator.modelTransform : null;
+            if (!modelTransform) return;
             // Feet are looked up again whenever the model transform changes.
-            if (model != body_)
+            if (model != modelTransform)
             {
-                model = body_; left = right = null;
+                model = modelTransform; left = right = null;
                 foreach (var child in model.GetComponentsInChildren<Transform>(true))
                 { if (child.name == "Foot.L") left = child; else if (child.name == "Foot.R") right = child; }
             }

@@ -131,10 +131,10 @@ namespace WhitebeardVFX.Runtime
             shell.transform.localRotation = Quaternion.Euler(0f, chargeTime * 13f, 0f);
             // The shell fades in over the first 0.18 s of charge time.
             Paint(shellRenderer, Mathf.SmoothStep(0f, 1f, chargeTime / 0.18f), false);
-            float pulseIntensity = Mathf.Max(0.05f, chargeMaterial.GetFloat("_PulseDuration"));
+            float pulseDuration = Mathf.Max(0.05f, chargeMaterial.GetFloat("_PulseDuration"));
             // Pulse progress runs on charge time, not frame time, so a pulse holds still while
             // SetTime is not called. The divisor never drops below 0.05.
-            float t = (chargeTime - lastPulse) / pulseIntensity;
+            float t = (chargeTime - lastPulse) / pulseDuration;
             pulse.SetActive(t >= 0f && t < 1f);
             if (pulse.activeSelf)
             {

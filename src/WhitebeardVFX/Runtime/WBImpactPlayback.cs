@@ -47,9 +47,9 @@ namespace WhitebeardVFX.Runtime
             props.SetFloat("_Gura", quake ? 1f : 0f);
             // Gura grows 18% per level, so level 3 is 1.54x _GuraSize. A heavy bisento hit is
             // 1.35x. The result is clamped to 0.2–8.
-            float measured = quake ? material.GetFloat("_GuraSize") * (1f + .18f*level)
+            float size = quake ? material.GetFloat("_GuraSize") * (1f + .18f*level)
                                    : material.GetFloat("_BisentoSize") * (level > 0 ? 1.35f : 1f);
-            props.SetFloat("_Size", Mathf.Clamp(measured, .2f, 8f));
+            props.SetFloat("_Size", Mathf.Clamp(size, .2f, 8f));
             // The seed comes from world x and z, so hits at different spots vary without random
             // state. Repeat keeps it in 0–1.
             props.SetFloat("_Seed", Mathf.Repeat(transform.position.x * .13f + transform.position.z * .27f, 1f));

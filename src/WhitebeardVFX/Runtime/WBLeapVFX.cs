@@ -28,14 +28,14 @@ namespace WhitebeardVFX.Runtime
         {
             if (!NetworkClient.active || !owner || !material) return; // client-side bounded presentation
             // Uses the velocity direction when it is not negligible, otherwise the owner's facing.
-            Vector3 horizontal = velocity.sqrMagnitude > 1e-3f ? velocity.normalized : owner.transform.forward;
+            Vector3 travel = velocity.sqrMagnitude > 1e-3f ? velocity.normalized : owner.transform.forward;
             GameObject go = GameObject.CreatePrimitive(PrimitiveType.Sphere);
             go.name = "WB Leap Launch Shock";
             Collider visualCollider = go.GetComponent<Collider>(); visualCollider.enabled = false; Destroy(visualCollider);
             // Points the sphere's local up along the travel. Paint flattens local y, so the shock
             // is a disc across the motion.
-            go.transform.rotation = Quaternion.FromToRotation(Vector3.up, horizontal);
-            go.transform.position = owner.corePosition - horizontal * RearOffset;
+            go.transform.rotation = Quaternion.FromToRotation(Vector3.up, travel);
+            go.transform.position = owner.corePosition - travel * RearOffset;
             WBLeapVFX fx = go.AddComponent<WBLeapVFX>();
             fx.target = go.GetComponent<Renderer>(); fx.target.sharedMaterial = material;
             fx.target.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off; fx.target.receiveShadows = false;
@@ -66,8 +66,8 @@ namespace WhitebeardVFX.Runtime
         {
             // Ease-out diameter from 0.5 to 2*radius. With Radius 3.5 at u = 0.5: 0.5 + 0.75*6.5 =
             // 5.375.
-            float measuredRadius = Mathf.Lerp(0.5f, radius * 2f, 1f - (1f-u)*(1f-u));
-            transform.localScale = new Vector3(measuredRadius, 0.18f, measuredRadius);
+            float diameter = Mathf.Lerp(0.5f, radius * 2f, 1f - (1f-u)*(1f-u));
+            transform.localScale = new Vector3(diameter, 0.18f, diameter);
             block.SetColor("_Tint", tint); block.SetFloat("_PulseOnly", 1f); block.SetFloat("_Tier", 0f);
             // Strength falls quadratically, for example 0.14 at launch and 0.035 at the halfway
             // point.

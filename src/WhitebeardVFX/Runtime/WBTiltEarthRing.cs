@@ -37,16 +37,16 @@ namespace WhitebeardVFX.Runtime
             {
                 // Eight corners of a unit box with the top four pushed about unevenly, so the slab
                 // looks chipped rather than cut.
-                Vector3[] v = { new Vector3(-.5f,-.5f,-.5f), new Vector3(.5f,-.5f,-.5f), new Vector3(.5f,-.5f,.5f), new Vector3(-.5f,-.5f,.5f), new Vector3(-.43f,.32f,-.39f), new Vector3(.38f,.5f,-.46f), new Vector3(.48f,.26f,.42f), new Vector3(-.37f,.43f,.5f) };
-                int[] q = { 0,1,5, 0,5,4, 1,2,6, 1,6,5, 2,3,7, 2,7,6, 3,0,4, 3,4,7, 4,5,6, 4,6,7, 3,2,1, 3,1,0 };
+                Vector3[] corners = { new Vector3(-.5f,-.5f,-.5f), new Vector3(.5f,-.5f,-.5f), new Vector3(.5f,-.5f,.5f), new Vector3(-.5f,-.5f,.5f), new Vector3(-.43f,.32f,-.39f), new Vector3(.38f,.5f,-.46f), new Vector3(.48f,.26f,.42f), new Vector3(-.37f,.43f,.5f) };
+                int[] cornerTriangles = { 0,1,5, 0,5,4, 1,2,6, 1,6,5, 2,3,7, 2,7,6, 3,0,4, 3,4,7, 4,5,6, 4,6,7, 3,2,1, 3,1,0 };
                 // Each triangle gets its own three vertices, so RecalculateNormals gives flat,
                 // faceted shading instead of smoothing across the corners.
-                Vector3[] vv = new Vector3[q.Length]; int[] tt = new int[q.Length];
-                for (int i = 0; i < q.Length; i++) { vv[i] = v[q[i]]; tt[i] = i; }
+                Vector3[] flatVertices = new Vector3[cornerTriangles.Length]; int[] flatTriangles = new int[cornerTriangles.Length];
+                for (int i = 0; i < cornerTriangles.Length; i++) { flatVertices[i] = corners[cornerTriangles[i]]; flatTriangles[i] = i; }
                 // Swaps two indices of every triangle, which reverses its winding and so flips
                 // which side renders as the front face.
-                for (int i = 0; i < tt.Length; i += 3) { int swap = tt[i + 1]; tt[i + 1] = tt[i + 2]; tt[i + 2] = swap; }
-                rock = new Mesh { name = "WB Chipped Earth Slab", vertices = vv, triangles = tt };
+                for (int i = 0; i < flatTriangles.Length; i += 3) { int swap = flatTriangles[i + 1]; flatTriangles[i + 1] = flatTriangles[i + 2]; flatTriangles[i + 2] = swap; }
+                rock = new Mesh { name = "WB Chipped Earth Slab", vertices = flatVertices, triangles = flatTriangles };
                 rock.RecalculateNormals(); rock.RecalculateBounds();
             }
             return true;
@@ -55,8 +55,8 @@ namespace WhitebeardVFX.Runtime
         {
             if (!Assets()) return;
             GameObject go = new GameObject("WB Rising Earth Ring");
-            WBTiltEarthRing ring_component = go.AddComponent<WBTiltEarthRing>();
-            ring_component.dust = WBTiltDust.Create(go.transform);
+            WBTiltEarthRing earthRing = go.AddComponent<WBTiltEarthRing>();
+            earthRing.dust = WBTiltDust.Create(go.transform);
             // Slab count is the circumference over the spacing, held to 16..84. For example,
             // radius 10 gives 62.8 / 4.5, which rounds up to 14 and is raised to 16. The spacing
             // floor of 2 keeps small settings from producing huge counts.
@@ -84,11 +84,11 @@ namespace WhitebeardVFX.Runtime
                 Vector3 origin = hit.point - Vector3.up * 0.7f;
                 fragment.transform.position = origin;
                 // chunks, origins and heights are parallel lists and must stay index-aligned.
-                ring_component.chunks.Add(fragment.transform); ring_component.origins.Add(origin); ring_component.heights.Add(RiseHeight * Mathf.Lerp(0.75f, 1.25f, n));
-                WBTiltDust.Emit(ring_component.dust, hit.point, i + ring * 101, false);
+                earthRing.chunks.Add(fragment.transform); earthRing.origins.Add(origin); earthRing.heights.Add(RiseHeight * Mathf.Lerp(0.75f, 1.25f, n));
+                WBTiltDust.Emit(earthRing.dust, hit.point, i + ring * 101, false);
             }
             // A ring that found no valid ground has nothing to animate.
-            if (ring_component.chunks.Count == 0) Object.Destroy(go);
+            if (earthRing.chunks.Count == 0) Object.Destroy(go);
         }
         private void Update()
         {

@@ -130,7 +130,7 @@ namespace WhitebeardMod.Survivors.Whitebeard.Components
                 pitch = pitchVelocity = 0f;
                 return;
             }
-            float legacyWeight = IsAttack(currentState) || IsAttack(nextState)
+            float limitWeight = IsAttack(currentState) || IsAttack(nextState)
                 ? Mathf.Clamp01(attackWeight) : 1f;
             Vector3 aim = input.aimDirection;
             // A zero aim skips this frame without touching pitch.
@@ -139,8 +139,8 @@ namespace WhitebeardMod.Survivors.Whitebeard.Components
             aim.Normalize();
             // Positive pitch raises the muzzle; +90 would be perfectly upward.
             float target = Mathf.Atan2(aim.y, new Vector2(aim.x, aim.z).magnitude) * Mathf.Rad2Deg;
-            float limitUp = Mathf.Max(0f, maxUpAngle) * legacyWeight;
-            float limitDown = Mathf.Max(0f, maxDownAngle) * legacyWeight;
+            float limitUp = Mathf.Max(0f, maxUpAngle) * limitWeight;
+            float limitDown = Mathf.Max(0f, maxDownAngle) * limitWeight;
             float clamped = Mathf.Clamp(target, -limitDown, limitUp);
             pitch = Mathf.SmoothDamp(pitch, clamped, ref pitchVelocity,
                 Mathf.Max(.01f, responseTime), Mathf.Infinity, Time.deltaTime);
@@ -155,15 +155,15 @@ namespace WhitebeardMod.Survivors.Whitebeard.Components
             // Cross(up, forward) points right. A negative angle about it lifts the front for
             // positive pitch.
             Quaternion rotation = Quaternion.AngleAxis(-pitch, transverse);
-            Vector3 axis = chest.position;
+            Vector3 pivot = chest.position;
             // The animated pose is saved before tilting; RestorePose puts it back.
             chestPose = chest.localRotation;
             // A weapon under the chest already follows it. Otherwise the weapon is rotated by hand
             // about the chest pivot.
-            bool hierarchical = !weapon.IsChildOf(chest);
+            bool separateWeapon = !weapon.IsChildOf(chest);
             Vector3 originalWeaponPosition = weapon.position;
             Quaternion originalWeaponRotation = weapon.rotation;
-            if (hierarchical)
+            if (separateWeapon)
             {
                 weaponPosition = weapon.localPosition;
                 weaponRotation = weapon.localRotation;
@@ -172,9 +172,9 @@ namespace WhitebeardMod.Survivors.Whitebeard.Components
             // scalar-root orientation is added over the chest's authored twist/spine.
             chest.rotation = rotation * chest.rotation;
             applied = true;
-            if (hierarchical)
+            if (separateWeapon)
             {
-                weapon.position = axis + rotation * (originalWeaponPosition - axis);
+                weapon.position = pivot + rotation * (originalWeaponPosition - pivot);
                 weapon.rotation = rotation * originalWeaponRotation;
                 weaponApplied = true;
             }

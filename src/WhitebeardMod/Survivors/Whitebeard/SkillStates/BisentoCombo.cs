@@ -118,16 +118,15 @@ namespace WhitebeardMod.Survivors.Whitebeard.SkillStates
             swingIndex = Mathf.Clamp(swingIndex, 0, airSwing ? 1 : 2);
             wasButtonDown = inputBank && inputBank.skill1.down;
             // The 0.1 floor keeps every duration below finite and positive.
-            float safeAttackSpeed = Mathf.Max(0.1f, attackSpeedStat);
-            attackSpeed = safeAttackSpeed;
+            attackSpeed = Mathf.Max(0.1f, attackSpeedStat);
             // Frames are at 24 fps and divided by attack speed. For example, swing 3 is 29 / 24 ≈
             // 1.21 s at speed 1 and ≈ 0.60 s at speed 2. Air swings always use 15 frames, which is
             // 0.625 s at speed 1.
-            duration = (airSwing ? 15f : Frames[swingIndex]) / 24f / safeAttackSpeed;
-            hitStart = (airSwing ? AirFirstHit[swingIndex] : FirstHit[swingIndex]) / 24f / safeAttackSpeed;
-            hitEnd = (airSwing ? AirLastHit[swingIndex] : LastHit[swingIndex]) / 24f / safeAttackSpeed;
-            stepStart = StepStartFrame[swingIndex] / 24f / safeAttackSpeed;
-            stepEnd = StepEndFrame[swingIndex] / 24f / safeAttackSpeed;
+            duration = (airSwing ? 15f : Frames[swingIndex]) / 24f / attackSpeed;
+            hitStart = (airSwing ? AirFirstHit[swingIndex] : FirstHit[swingIndex]) / 24f / attackSpeed;
+            hitEnd = (airSwing ? AirLastHit[swingIndex] : LastHit[swingIndex]) / 24f / attackSpeed;
+            stepStart = StepStartFrame[swingIndex] / 24f / attackSpeed;
+            stepEnd = StepEndFrame[swingIndex] / 24f / attackSpeed;
             if (isAuthority)
             {
                 // The aim is flattened to the ground plane. Looking nearly straight up or down
@@ -154,8 +153,8 @@ namespace WhitebeardMod.Survivors.Whitebeard.SkillStates
                 validAnimation = layer >= 0 && hasParameter && modelAnimator.HasState(layer, stateHash);
                 if (validAnimation)
                 {
-                    modelAnimator.SetFloat(Playback, safeAttackSpeed);
-                    modelAnimator.CrossFadeInFixedTime(stateHash, 0.04f / safeAttackSpeed, layer);
+                    modelAnimator.SetFloat(Playback, attackSpeed);
+                    modelAnimator.CrossFadeInFixedTime(stateHash, 0.04f / attackSpeed, layer);
                 }
             }
             if (!validAnimation)
@@ -380,8 +379,8 @@ namespace WhitebeardMod.Survivors.Whitebeard.SkillStates
             // Before hitEnd the value is negative and clamps to 0, which keeps movement at 20%. It
             // then eases to full speed over 0.18 s / attack speed.
             float recovery = Mathf.Clamp01((swingClock - hitEnd) / recoveryBlendSeconds);
-            float attackSpeedScale = Mathf.Lerp(AttackMoveFraction, 1f, Mathf.SmoothStep(0f, 1f, recovery));
-            characterMotor.rootMotion += inputDirection * (moveSpeedStat * attackSpeedScale * Time.fixedDeltaTime);
+            float moveScale = Mathf.Lerp(AttackMoveFraction, 1f, Mathf.SmoothStep(0f, 1f, recovery));
+            characterMotor.rootMotion += inputDirection * (moveSpeedStat * moveScale * Time.fixedDeltaTime);
             if (!airSwing)
                 characterMotor.rootMotion += forwardDirection * (elapsedStep * StepDistance[swingIndex]);
         }
