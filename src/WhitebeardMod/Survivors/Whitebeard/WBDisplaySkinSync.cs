@@ -73,9 +73,9 @@ namespace WhitebeardMod.Survivors.Whitebeard
             if (reportPending) {
                 reportPending=false;
                 GameObject active=selectedSkin==0?oldDisplay:selectedSkin==2?tlsDisplay:gameObject;
-                if(!active){Debug.LogError("[WB Display v4] Missing variant child on LIVE display: "+selectedSkin);return;}
+                if(!active){Debug.LogError("[WB Display] Missing variant child on LIVE display: "+selectedSkin);return;}
                 Renderer[] rs=active.GetComponentsInChildren<Renderer>(true);int visible=0;foreach(Renderer r in rs)if(r.enabled&&r.gameObject.activeInHierarchy)visible++;
-                Debug.Log("[WB Display v4] skin="+selectedSkin+" active="+active.activeInHierarchy+" renderers="+visible+"/"+rs.Length+" layer="+layer+" position="+active.transform.position+" scale="+active.transform.lossyScale);
+                Debug.Log("[WB Display] skin="+selectedSkin+" active="+active.activeInHierarchy+" renderers="+visible+"/"+rs.Length+" layer="+layer+" position="+active.transform.position+" scale="+active.transform.lossyScale);
             }
         }
         /// <summary>
@@ -83,7 +83,7 @@ namespace WhitebeardMod.Survivors.Whitebeard
         /// switches its parts. Root motion is turned off to keep it at the local origin, and it
         /// starts hidden.
         /// </summary>
-        private GameObject CreateLiveVariant(GameObject source,string name){if(!source)return null;GameObject go=Object.Instantiate(source,transform,false);go.name=name;go.transform.localPosition=Vector3.zero;go.transform.localRotation=Quaternion.identity;go.transform.localScale=Vector3.one;foreach(ModelSkinController c in go.GetComponentsInChildren<ModelSkinController>(true))Object.DestroyImmediate(c);foreach(CharacterModel m in go.GetComponentsInChildren<CharacterModel>(true))Object.DestroyImmediate(m);foreach(Animator a in go.GetComponentsInChildren<Animator>(true)){a.applyRootMotion=false;a.cullingMode=AnimatorCullingMode.AlwaysAnimate;}go.SetActive(false);Debug.Log("[WB Display v4] Created LIVE variant: "+name);return go;}
+        private GameObject CreateLiveVariant(GameObject source,string name){if(!source)return null;GameObject go=Object.Instantiate(source,transform,false);go.name=name;go.transform.localPosition=Vector3.zero;go.transform.localRotation=Quaternion.identity;go.transform.localScale=Vector3.one;foreach(ModelSkinController c in go.GetComponentsInChildren<ModelSkinController>(true))Object.DestroyImmediate(c);foreach(CharacterModel m in go.GetComponentsInChildren<CharacterModel>(true))Object.DestroyImmediate(m);foreach(Animator a in go.GetComponentsInChildren<Animator>(true)){a.applyRootMotion=false;a.cullingMode=AnimatorCullingMode.AlwaysAnimate;}go.SetActive(false);Debug.Log("[WB Display] Created LIVE variant: "+name);return go;}
         private static void PrepareVisibleVariant(GameObject variant,int layer){if(!variant)return;variant.transform.localPosition=Vector3.zero;variant.transform.localRotation=Quaternion.identity;variant.transform.localScale=Vector3.one;foreach(Transform t in variant.GetComponentsInChildren<Transform>(true))t.gameObject.layer=layer;foreach(Renderer r in variant.GetComponentsInChildren<Renderer>(true)){r.enabled=true;for(Transform t=r.transform;t&&t!=variant.transform;t=t.parent)if(!t.gameObject.activeSelf)t.gameObject.SetActive(true);if(r is SkinnedMeshRenderer skinned)skinned.updateWhenOffscreen=true;}}
         private static void SetVisible(GameObject go, bool visible) { if (go && go.activeSelf != visible) go.SetActive(visible); }
     }
