@@ -103,7 +103,7 @@ namespace WhitebeardVFX.Runtime
             // Tiers are 3 s apart and capped at 3: 2.9 s gives 0, 8.9 s gives 2, 9 s and above
             // give 3. The epsilon lets a time that lands a hair under a boundary still reach that
             // tier.
-            int tier = Mathf.Clamp(Mathf.FloorToInt((chargeTime + 0.0001f) / GuraCharge.TierSeconds), 0, GuraCharge.MaxTier);
+            int tier = GuraCharge.Tier(chargeTime);
             // Only a rise in tier pulses. Setting a lower time lowers lastTier, so a later rise
             // pulses again.
             if (tier > lastTier) lastPulse = chargeTime;

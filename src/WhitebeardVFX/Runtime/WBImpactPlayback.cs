@@ -48,7 +48,7 @@ namespace WhitebeardVFX.Runtime
             // Gura grows 18% per level, so level 3 is 1.54x _GuraSize. A heavy bisento hit is
             // 1.35x. The result is clamped to 0.2–8.
             float size = quake ? material.GetFloat("_GuraSize") * (1f + .18f*level)
-                                   : material.GetFloat("_BisentoSize") * (level > 0 ? 1.35f : 1f);
+                               : material.GetFloat("_BisentoSize") * (level > 0 ? 1.35f : 1f);
             props.SetFloat("_Size", Mathf.Clamp(size, .2f, 8f));
             // The seed comes from world x and z, so hits at different spots vary without random
             // state. Repeat keeps it in 0–1.

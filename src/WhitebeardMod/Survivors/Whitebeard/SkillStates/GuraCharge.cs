@@ -16,8 +16,8 @@ namespace WhitebeardMod.Survivors.Whitebeard.SkillStates
         private WBSfx.Voice chargeVoice;
 
         /// <summary>
-        /// The rule WBGuraChargeFx.SetTime draws: one tier per 3 s, capped at 3, with the same
-        /// epsilon so a time a hair under a boundary still reaches that tier.
+        /// The tier a charge time reaches, shared with WBGuraChargeFx.SetTime: one tier per 3 s,
+        /// capped at 3, with an epsilon so a time a hair under a boundary still reaches that tier.
         /// </summary>
         public static int Tier(float chargeTime)
         {
